@@ -117,7 +117,16 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
             this.res = (HttpWebResponse)this.req.GetResponse();
             // FileMode.Create truncates any existing file, so a failed run leaves a partial file
             // behind.
-            this.fileStream = new FileStream(outputFile, FileMode.Create);
+            try
+            {
+                this.fileStream = new FileStream(outputFile, FileMode.Create);
+            }
+            catch (Exception)
+            {
+                // Dispose is never called when construction fails, so the response is closed here.
+                this.res.Close();
+                throw;
+            }
         }
         #endregion
         #region Methods
@@ -151,18 +160,23 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
                     segmentRequest.Proxy = CoreLib.Constants.Proxy;
                 }
 
-                HttpWebResponse segmentResponse = (HttpWebResponse)segmentRequest.GetResponse();
-                segment.SegmentStream = segmentResponse.GetResponseStream();
-                // Bytes are appended at the stream's current position, so segments must be
-                // downloaded in order and each one exactly once.
-                this.WriteToFile(segment);
-                segment.State = WebExceptionStatus.Success;
-                segmentResponse.Close();
+                using (HttpWebResponse segmentResponse = (HttpWebResponse)segmentRequest.GetResponse())
+                {
+                    segment.SegmentStream = segmentResponse.GetResponseStream();
+                    // Each attempt writes from the segment's own start, so a retry after a partial
+                    // write overwrites those bytes instead of appending them again.
+                    this.fileStream.Position = segment.StartPosition;
+                    this.WriteToFile(segment);
+                    // A stop cuts the segment short, so it is not counted as downloaded.
+                    segment.State = this.Stop ? WebExceptionStatus.RequestCanceled : WebExceptionStatus.Success;
+                }
+
                 CoreLib.Constants.IsNoNetworkAvailable = false;
             }
             catch (WebException ex)
             {
                 ApplicationEventLogger.LogInfo(string.Format("DownLoad not successfull. Status: {0} Message: {1}", ex.Status.ToString(), ex.Message));
+                ex.Response?.Close();
                 segment.State = ex.Status;
                 // Only connect failures and timeouts are retried; any other web error leaves the
                 // segment in its failed state at once.

@@ -132,11 +132,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
                         }
 
                         this.downLoader.DownloadStream(segment);
-                        // Any failed segment ends the whole download, since later segments could
-                        // only append at the wrong offsets.
+                        // Any failed segment ends the whole download, since the file would lack its
+                        // bytes; a segment cut short by a stop ends it as cancelled.
                         if (segment.State != WebExceptionStatus.Success)
                         {
-                            return downloadStatus = WebExceptionStatus.UnknownError;
+                            return downloadStatus = segment.State == WebExceptionStatus.RequestCanceled ? segment.State : WebExceptionStatus.UnknownError;
                         }
 
                         Console.WriteLine(Math.Ceiling(segmentCount * progress));
@@ -162,6 +162,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
                         {
                             ApplicationEventLogger.LogInfo("some Error occurred while downloading :" + exc.Message);
                         }
+
+                        resp.Close();
                     }
 
                     if (web.Status == WebExceptionStatus.ConnectFailure || web.Status == WebExceptionStatus.Timeout)
@@ -208,9 +210,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
         public void StopDownload()
         {
             this.stopDownload = true;
-            // Throws if called before DownLoad has built the downloader, since that field is still
-            // null.
-            this.downLoader.Stop = true;
+            // Before DownLoad has built the downloader the flag alone stops it at the first segment.
+            if (this.downLoader != null)
+            {
+                this.downLoader.Stop = true;
+            }
         }
 
         /// <summary>
@@ -219,7 +223,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
         public void RetryDownload()
         {
             this.stopDownload = false;
-            this.downLoader.Stop = false;
+            if (this.downLoader != null)
+            {
+                this.downLoader.Stop = false;
+            }
         }
 
         /// <summary>
@@ -234,7 +241,8 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
             int segmentCount = this.downLoader.ContentLength / buffer;
             int fractionSize = this.downLoader.ContentLength % buffer;
             this.startPosition = 0;
-            this.endPosition = buffer;
+            // Range ends are inclusive, so a full segment ends one byte before the buffer size.
+            this.endPosition = buffer - 1;
 
             this.segments = new List<Segment>();
             if (!this.downLoader.IsChunkDownloadSupported)

@@ -85,7 +85,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
             // otherwise the proxy is used without credentials.
             if (!string.IsNullOrEmpty(proxyUser) && !string.IsNullOrEmpty(CoreLib.ExtensionUtility.SecureStrToString(proxyPwd)))
             {
-                proxyCredential = string.IsNullOrEmpty(proxyDetail.ProxyDomain) ? new NetworkCredential(proxyUser, CoreLib.ExtensionUtility.SecureStrToString(proxyPwd)) : new NetworkCredential(proxyUser, CoreLib.ExtensionUtility.SecureStrToString(proxyPwd), userDomain);
+                proxyCredential = string.IsNullOrEmpty(userDomain) ? new NetworkCredential(proxyUser, CoreLib.ExtensionUtility.SecureStrToString(proxyPwd)) : new NetworkCredential(proxyUser, CoreLib.ExtensionUtility.SecureStrToString(proxyPwd), userDomain);
             }
 
             if (!proxyHost.StartsWith("http://"))

@@ -14,15 +14,19 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager.Tests
         /// </summary>
         private static readonly byte[] Data = MakeData(7000 * 1024);
 
-        [Fact]
-        public void ProgramDownloadsInOrderedSegments()
+        [Theory]
+        [InlineData(7000 * 1024, new[] { "34", "67", "100", "Success,False" })]
+        // One byte more than a whole segment: the last segment holds that byte alone.
+        [InlineData(3072001, new[] { "50", "100", "Success,False" })]
+        public void ProgramDownloadsInOrderedSegments(int length, string[] printed)
         {
-            using (FileServer server = new FileServer(Data, true))
+            byte[] data = MakeData(length);
+            using (FileServer server = new FileServer(data, true))
             {
                 string file = Path.GetTempFileName();
-                Assert.Equal(new[] { "34", "67", "100", "Success,False" }, Run("null", server.Url, file, null));
-                Assert.Equal(Data, File.ReadAllBytes(file));
-                Assert.Equal(3, server.RangedRequests);
+                Assert.Equal(printed, Run("null", server.Url, file, null));
+                Assert.Equal(data, File.ReadAllBytes(file));
+                Assert.Equal(printed.Length - 1, server.RangedRequests);
             }
         }
 
@@ -47,7 +51,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager.Tests
                 // The host does not resolve, so only the proxy can serve the file.
                 Assert.Equal("Success,False", Run(json, "http://files.example.test/file.bin", file, null).Last());
                 Assert.Equal(Data, File.ReadAllBytes(file));
-                Assert.Equal("puser:pw", proxy.Credentials);
+                Assert.Equal("Asia\\puser:pw", proxy.Credentials);
             }
         }
 
@@ -67,13 +71,20 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager.Tests
             Assert.Contains(Directory.GetFiles(events, "*.log", SearchOption.AllDirectories), entry => File.ReadAllText(entry).Contains(logged));
         }
 
-        [Fact]
-        public void StopCancelsTheDownloadAndRetryStartsAgain()
+        [Theory]
+        [InlineData(true)]
+        // Without range support the one segment is also the last.
+        [InlineData(false)]
+        public void StopCancelsTheDownloadAndRetryStartsAgain(bool acceptRanges)
         {
-            using (FileServer server = new FileServer(Data, true))
+            using (FileServer server = new FileServer(Data, acceptRanges))
             {
                 string file = Path.GetTempFileName();
                 DownloadManager manager = new DownloadManager();
+                manager.StopDownload();
+                Assert.Equal(WebExceptionStatus.RequestCanceled, manager.DownLoad(server.Url, file));
+
+                manager.RetryDownload();
                 server.OnRange = () =>
                 {
                     server.OnRange = null;

@@ -30,6 +30,11 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager.Tests
             Assert.Equal("a", File.ReadAllText(Path.Combine(target, "a.txt")));
             Assert.Equal("b", File.ReadAllText(Path.Combine(target, "sub", "b.txt")));
             Assert.False(ExtensionUtility.DirectoryCopy(Path.Combine(source, "missing"), target, true));
+
+            // A file already in a subdirectory of the target fails the copy as a whole.
+            string partial = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            ExtensionUtility.DirectoryCopy(Path.Combine(source, "sub"), Path.Combine(partial, "sub"), true);
+            Assert.False(ExtensionUtility.DirectoryCopy(source, partial, true));
         }
 
         [Fact]

@@ -115,6 +115,13 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager.Tests
                     if (range.Success)
                     {
                         start = int.Parse(range.Groups[1].Value);
+                        if (start >= this.data.Length)
+                        {
+                            response.StatusCode = 416;
+                            response.Close();
+                            return;
+                        }
+
                         end = Math.Min(int.Parse(range.Groups[2].Value), end);
                         response.StatusCode = 206;
                         response.AddHeader("Content-Range", string.Format("bytes {0}-{1}/{2}", start, end, this.data.Length));

@@ -85,7 +85,10 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager.CoreLib
                         string temppath = System.IO.Path.Combine(destDirName, subdir.Name);
 
                         // copy subdirectoreies.
-                        DirectoryCopy(subdir.FullName, temppath, copySubDirs);
+                        if (!DirectoryCopy(subdir.FullName, temppath, copySubDirs))
+                        {
+                            return false;
+                        }
                     }
                 }
 
