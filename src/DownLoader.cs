@@ -73,7 +73,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
         {
             get
             {
-                return Convert.ToString(this.res.Headers["Accept-Ranges"]) != "bytes" ? false : true;
+                return this.res.Headers["Accept-Ranges"] == "bytes";
             }
         }
 
@@ -175,7 +175,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
             }
             catch (WebException ex)
             {
-                ApplicationEventLogger.LogInfo(string.Format("DownLoad not successfull. Status: {0} Message: {1}", ex.Status.ToString(), ex.Message));
+                ApplicationEventLogger.LogInfo(string.Format("DownLoad not successfull. Status: {0} Message: {1}", ex.Status, ex.Message));
                 ex.Response?.Close();
                 segment.State = ex.Status;
                 // Only connect failures and timeouts are retried; any other web error leaves the

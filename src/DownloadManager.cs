@@ -148,7 +148,7 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
             {
                 if (exc is WebException)
                 {
-                    WebException web = (exc as WebException);
+                    WebException web = (WebException)exc;
                     // Response is null for failures below HTTP, such as a connect failure, so
                     // status codes are read only when it exists.
                     HttpWebResponse resp = (HttpWebResponse)web.Response;

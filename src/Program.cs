@@ -69,16 +69,15 @@ namespace Torritix.Services.SupportAssist.SupportAssistDownloadManager
 
         private static void SetProxy(string proxy)
         {
-            CoreLib.Proxy proxyDetail = new CoreLib.Proxy();
             JavaScriptSerializer js = new JavaScriptSerializer();
-            proxyDetail = js.Deserialize<CoreLib.Proxy>(proxy);
+            CoreLib.Proxy proxyDetail = js.Deserialize<CoreLib.Proxy>(proxy);
 
             //// Checking If Proxy Server contains Encoded URL
             string proxyHost = proxyDetail.ProxyAddress;
-            int proxyPort = Convert.ToInt32(proxyDetail.ProxyPort);
+            int proxyPort = proxyDetail.ProxyPort;
             string userDomain = CoreLib.ExtensionUtility.GetProxyDomain(proxyDetail.ProxyUserName);
             string proxyUser = CoreLib.ExtensionUtility.GetProxyUserName(proxyDetail.ProxyUserName);
-            System.Security.SecureString proxyPwd = !string.IsNullOrEmpty(proxyDetail.ProxySecretCode) ? CoreLib.ExtensionUtility.ToSecureString(proxyDetail.ProxySecretCode) : CoreLib.ExtensionUtility.ToSecureString(string.Empty);
+            System.Security.SecureString proxyPwd = CoreLib.ExtensionUtility.ToSecureString(proxyDetail.ProxySecretCode);
             
             NetworkCredential proxyCredential = null;
             // Credentials are attached only when both user name and password are present;
